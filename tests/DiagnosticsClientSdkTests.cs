@@ -17,10 +17,11 @@ namespace Torritix.TechHub.Tests
         private static readonly DiagnosticDatatypeMetadata StorageMetadata = new(Guid.NewGuid(), typeof(BatteryDiagnosticType));
         private readonly ClientRequestHandler handler = new();
         private readonly DiagnosticsClientSdk sdk = new(new Agent());
+        private readonly Dictionary<string, int> charges = new() { ["BAT0"] = 87, ["BAT1"] = 42 };
 
         public DiagnosticsClientSdkTests()
         {
-            this.handler.Register(BatteryHealth.DatatypeMetadata, CommodityType.Battery, PluginId, new Version(1, 2), [("BAT0", ["Health", "Charge"]), ("BAT1", ["Health"])], (itemId, _) => new BatteryHealth { ItemId = itemId, ChargePercent = itemId == "BAT0" ? 87 : 42 });
+            this.handler.Register(BatteryHealth.DatatypeMetadata, CommodityType.Battery, PluginId, new Version(1, 2), [("BAT0", ["Health", "Charge"]), ("BAT1", ["Health"])], (itemId, _) => new BatteryHealth { ItemId = itemId, ChargePercent = this.charges[itemId] });
             this.handler.Register(StorageMetadata, CommodityType.Storage, Guid.NewGuid(), new Version(2, 0), [("SSD0", ["Health"])], (itemId, _) => new BatteryHealth { ItemId = itemId });
             this.sdk.SetRequestHandler(this.handler);
         }
@@ -70,6 +71,8 @@ namespace Torritix.TechHub.Tests
 
             Assert.Equal(("BAT1", 42, PluginId, new Version(1, 2)), (item.ItemId.Id, item.Value.ChargePercent, item.PluginId, item.PluginVersion));
             Assert.Equal([new ProgressUpdate(1, 1)], progress);
+            this.charges["BAT1"] = 40;
+            Assert.Equal(40, (await this.sdk.RunDiagnosticAsync<BatteryHealth>(["BAT1"], null, TimeSpan.Zero, null, default).SingleAsync()).Value.ChargePercent);
         }
 
         [Fact]
@@ -78,6 +81,8 @@ namespace Torritix.TechHub.Tests
             var items = await this.sdk.RunDiagnosticAsync(typeof(BatteryHealth), default).ToListAsync();
 
             Assert.Equal([new BatteryHealth { ItemId = "BAT0", ChargePercent = 87 }, new BatteryHealth { ItemId = "BAT1", ChargePercent = 42 }], items.Select(i => i.Value));
+            this.charges["BAT0"] = 80;
+            Assert.Equal(80, ((BatteryHealth)(await this.sdk.RunDiagnosticAsync(typeof(BatteryHealth), ["BAT0"], null, TimeSpan.Zero, null, default).SingleAsync()).Value).ChargePercent);
         }
 
         [Fact]

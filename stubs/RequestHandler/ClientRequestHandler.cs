@@ -1,6 +1,6 @@
 // Stand-in for the client request handler plugin {df67dc9e-bb40-41f2-8e21-438db362a968} and the
 // diagnostics service behind it: diagnostics are registered in memory and run in this process,
-// and telemetry is gathered from what is registered instead of from other machines.
+// their last result per item is cached, and telemetry is gathered from what is registered instead of from other machines.
 using Google.Protobuf;
 
 using Torritix.Client.Framework.Common.Annotations;
@@ -21,6 +21,7 @@ namespace Torritix.TechHub.Stubs
     public sealed class ClientRequestHandler : IClientRequestHandler
     {
         private readonly List<Diagnostic> diagnostics = new();
+        private readonly Dictionary<(Guid, string), IDiagnosticsDatatypeItem> cache = new();
 
         /// <summary>
         /// Registers a diagnostic with its supported (item id, diagnostic type names) pairs and the
@@ -75,7 +76,7 @@ namespace Torritix.TechHub.Stubs
         }
 
         /// <inheritdoc />
-        public Task<IEnumerable<IDiagnosticsDatatypeItem>> RunDiagnosticAsync(Guid id, List<string> itemIDs, IDiagnosticArguments arguments, IProgress<ProgressUpdate> progress, CancellationToken cancellationToken)
+        public Task<IEnumerable<IDiagnosticsDatatypeItem>> RunDiagnosticAsync(Guid id, List<string> itemIDs, IDiagnosticArguments arguments, TimeSpan? maxAge, IProgress<ProgressUpdate> progress, CancellationToken cancellationToken)
         {
             var diagnostic = this.Find(id);
             var ids = itemIDs ?? diagnostic.Items.Select(i => i.Item1).ToList();
@@ -83,14 +84,21 @@ namespace Torritix.TechHub.Stubs
             foreach (var itemId in ids)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                results.Add(new DiagnosticsDatatypeItem
+
+                // A cached result is reused unless it is older than maxAge; without maxAge any age is accepted.
+                if (!this.cache.TryGetValue((id, itemId), out var result) || DateTimeOffset.Now - result.Timestamp > maxAge)
                 {
-                    Timestamp = DateTimeOffset.Now,
-                    ItemId = new ItemId(itemId),
-                    SerializedBlob = diagnostic.Run(itemId, arguments).ToByteArray(),
-                    PluginId = diagnostic.PluginId,
-                    PluginVersion = diagnostic.PluginVersion,
-                });
+                    this.cache[(id, itemId)] = result = new DiagnosticsDatatypeItem
+                    {
+                        Timestamp = DateTimeOffset.Now,
+                        ItemId = new ItemId(itemId),
+                        SerializedBlob = diagnostic.Run(itemId, arguments).ToByteArray(),
+                        PluginId = diagnostic.PluginId,
+                        PluginVersion = diagnostic.PluginVersion,
+                    };
+                }
+
+                results.Add(result);
                 progress?.Report(new ProgressUpdate(results.Count, ids.Count));
             }
 

@@ -240,10 +240,9 @@ namespace Torritix.TechHub.Client.Diagnostics
 
             var (id, parser) = this.GetIdAndParser<T>();
 
-            // The maxAge argument is accepted but never passed on, so it has no effect on this
-            // request. The whole result set is awaited before the first item is yielded, so a
-            // caller sees nothing until the handler returns everything.
-            var items = await this.RequestHandler.RunDiagnosticAsync(id.Value, itemIDs, arguments, progress, cancellationToken);
+            // The whole result set is awaited before the first item is yielded, so a caller sees
+            // nothing until the handler returns everything.
+            var items = await this.RequestHandler.RunDiagnosticAsync(id.Value, itemIDs, arguments, maxAge, progress, cancellationToken);
 
             foreach (var item in items)
             {
@@ -270,9 +269,8 @@ namespace Torritix.TechHub.Client.Diagnostics
 
             var (id, parser) = this.GetIdAndParser(datatypeType);
 
-            // As in the generic overload, maxAge is not forwarded, and all items arrive before the
-            // first one is yielded.
-            var items = await this.RequestHandler.RunDiagnosticAsync(id.Value, itemIDs, arguments, progress, cancellationToken);
+            // As in the generic overload, all items arrive before the first one is yielded.
+            var items = await this.RequestHandler.RunDiagnosticAsync(id.Value, itemIDs, arguments, maxAge, progress, cancellationToken);
 
             foreach (var item in items)
             {

@@ -37,8 +37,9 @@ namespace Torritix.TechHub.Sdk.Common.PluginInterfaces
         Task<(List<CommodityDataCommonFormat>, List<CommodityDataCommonFormat>, string, string)> GetTelemetryDataAsync(List<Guid> pluginIDs, List<SearchParam> searchParams, CancellationToken cancellationToken);
 
         /// <summary>
-        /// Runs the diagnostic of the datatype with the given id on the given items.
+        /// Runs the diagnostic of the datatype with the given id on the given items, or returns their
+        /// cached results where those are no older than maxAge.
         /// </summary>
-        Task<IEnumerable<IDiagnosticsDatatypeItem>> RunDiagnosticAsync(Guid id, List<string> itemIDs, IDiagnosticArguments arguments, IProgress<ProgressUpdate> progress, CancellationToken cancellationToken);
+        Task<IEnumerable<IDiagnosticsDatatypeItem>> RunDiagnosticAsync(Guid id, List<string> itemIDs, IDiagnosticArguments arguments, TimeSpan? maxAge, IProgress<ProgressUpdate> progress, CancellationToken cancellationToken);
     }
 }
