@@ -1,6 +1,7 @@
 // Stand-in for the client request handler plugin {df67dc9e-bb40-41f2-8e21-438db362a968} and the
 // diagnostics service behind it: diagnostics are registered in memory and run in this process,
-// their last result per item is cached, and telemetry is gathered from what is registered instead of from other machines.
+// their last result per item is cached, and telemetry is gathered from what is registered
+// instead of from other machines.
 using Google.Protobuf;
 
 using Torritix.Client.Framework.Common.Annotations;
