@@ -91,13 +91,13 @@ namespace Torritix.TechHub.Diagnostics
     /// <summary>
     /// Equality is decided by the base record; this type contributes no extra members to compare.
     /// </summary>
-    public virtual bool Equals( StampedDiagnosticsDatatypeItem<T>? other ) => ReferenceEquals( this, other ) || base.Equals( (StampedDatatypeItem<T>?)other );
+    public virtual bool Equals( StampedDiagnosticsDatatypeItem<T>? other ) => ReferenceEquals( this, other ) || base.Equals( other );
 
     /// <summary>
     /// Record copy constructor used by with-expressions; it copies only what the base copy
     /// constructor copies.
     /// </summary>
-    protected StampedDiagnosticsDatatypeItem( StampedDiagnosticsDatatypeItem<T> original ) : base( (StampedDatatypeItem<T>)original )
+    protected StampedDiagnosticsDatatypeItem( StampedDiagnosticsDatatypeItem<T> original ) : base( original )
     {
     }
 
@@ -180,9 +180,9 @@ namespace Torritix.TechHub.Diagnostics
     /// <summary>
     /// Equality is decided by the base record; this type contributes no extra members to compare.
     /// </summary>
-    public virtual bool Equals( StampedDiagnosticsDatatypeItem? other ) => ReferenceEquals( this, other ) || base.Equals( (StampedDatatypeItem?)other );
+    public virtual bool Equals( StampedDiagnosticsDatatypeItem? other ) => ReferenceEquals( this, other ) || base.Equals( other );
 
-    protected StampedDiagnosticsDatatypeItem( StampedDiagnosticsDatatypeItem original ) : base( (StampedDatatypeItem)original )
+    protected StampedDiagnosticsDatatypeItem( StampedDiagnosticsDatatypeItem original ) : base( original )
     {
     }
 
