@@ -78,7 +78,7 @@ namespace Torritix.TechHub.Diagnostics
       return sb.ToString();
     }
 
-    protected override bool PrintMembers( global::System.Text.StringBuilder builder )
+    protected override bool PrintMembers( System.Text.StringBuilder builder )
     {
       return base.PrintMembers( builder );
     }
@@ -158,7 +158,7 @@ namespace Torritix.TechHub.Diagnostics
 
     public override string ToString()
     {
-      var sb = new global::System.Text.StringBuilder();
+      var sb = new System.Text.StringBuilder();
       sb.Append( "StampedDiagnosticsDatatypeItem" );
       sb.Append( " { " );
       if( PrintMembers( sb ) )
@@ -170,7 +170,7 @@ namespace Torritix.TechHub.Diagnostics
       return sb.ToString();
     }
 
-    protected override bool PrintMembers( global::System.Text.StringBuilder builder )
+    protected override bool PrintMembers( System.Text.StringBuilder builder )
     {
       return base.PrintMembers( builder );
     }
